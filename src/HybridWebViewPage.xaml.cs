@@ -214,6 +214,8 @@ namespace CustomRenderer
 
             if (LowerUrl.IndexOf("default.aspx") > -1)
             {
+                Preferences.Set("key_PassWrod", "");
+                Preferences.Set("key_SavePass", "false");
                 Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
             }
         }
