@@ -53,6 +53,17 @@ namespace Tests
 
         protected static Page Shown(App app) => app.MainPage.Navigation.NavigationStack.Last();
 
+        protected static Page LogIn(App app, int role, string coName, string userName, string userPass)
+        {
+            Page login = Shown(app);
+            login.FindByName<Picker>("picker").SelectedIndex = role;
+            login.FindByName<Entry>("entryCoName").Text = coName;
+            login.FindByName<Entry>("entryUser").Text = userName;
+            login.FindByName<Entry>("entryPass").Text = userPass;
+            Click(login, "登 录");
+            return Shown(app);
+        }
+
         protected static void Click(Page page, string text) =>
             page.Descendants().OfType<Button>().First(b => b.Text == text).SendClicked();
 

@@ -11,17 +11,6 @@ namespace Tests
         const string Company = "同城示例商行";
         const string Md5Of123456 = "e10adc3949ba59abbe56e057f20f883e";
 
-        static Page LogIn(App app, int role, string coName, string userName, string userPass)
-        {
-            Page login = Shown(app);
-            login.FindByName<Picker>("picker").SelectedIndex = role;
-            login.FindByName<Entry>("entryCoName").Text = coName;
-            login.FindByName<Entry>("entryUser").Text = userName;
-            login.FindByName<Entry>("entryPass").Text = userPass;
-            Click(login, "登 录");
-            return Shown(app);
-        }
-
         [Fact]
         public void NewerServerVersionOffersTheDownload()
         {
