@@ -81,6 +81,7 @@ namespace Tests
             Assert.Equal(homeUrl, app.Properties["AppHomeUrl"]);
             Assert.Equal(Company, app.Properties["AppCoName"]);
             Assert.Equal(homeUrl, Source(page.Detail));
+            Assert.Contains(page.Flyout.Descendants().OfType<Label>(), l => l.Text == Company);
         }
 
         static UserReg OpenUserReg(App app, string coName, string tel)

@@ -75,17 +75,6 @@ namespace Tests
         }
 
         [Fact]
-        public void StaffHomeShowsHomeUrlAndCompany()
-        {
-            App app = Start();
-            app.Properties["AppHomeUrl"] = Url + "/WapUser/Home.aspx";
-            app.Properties["AppCoName"] = "同城示例商行";
-            MasterDetailPage1 home = new MasterDetailPage1();
-            Assert.Equal(Url + "/WapUser/Home.aspx", Source(home.Detail));
-            Assert.Contains(home.Flyout.Descendants().OfType<Label>(), l => l.Text == "同城示例商行");
-        }
-
-        [Fact]
         public void OtherScreens()
         {
             App app = Start();
