@@ -84,6 +84,9 @@ namespace Tests
             Assert.Contains(page.Flyout.Descendants().OfType<Label>(), l => l.Text == Company);
         }
 
+        // The code in the last SMS the server sent.
+        string SentCode() => Regex.Match(Store.Sms.Last(), "[0-9]{4}$").Value;
+
         static UserReg OpenUserReg(App app, string coName, string tel)
         {
             Tap(Shown(app), "未注册？立即注册");
@@ -103,7 +106,7 @@ namespace Tests
             Assert.Equal("已发送", sms.Text);
             Assert.False(sms.IsEnabled);
 
-            page.FindByName<Entry>("edCode").Text = Regex.Match(Store.Sms.Last(), "[0-9]{4}$").Value;
+            page.FindByName<Entry>("edCode").Text = SentCode();
             page.FindByName<CheckBox>("cbBox").IsChecked = true;
             Click(page, "立即免费注册");
 
@@ -136,7 +139,7 @@ namespace Tests
             App app = Start();
             UserReg page = OpenUserReg(app, "新开商行", "13700000000");
             Click(page, "发送验证码");
-            string code = Regex.Match(Store.Sms.Last(), "[0-9]{4}$").Value;
+            string code = SentCode();
             page.FindByName<Entry>("edCode").Text = rightCode ? code : "0000";
             page.FindByName<CheckBox>("cbBox").IsChecked = agreed;
             Click(page, "立即免费注册");
