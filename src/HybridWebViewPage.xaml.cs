@@ -147,7 +147,7 @@ namespace CustomRenderer
                 try
                 {
                     {
-                        Device.OpenUri(new Uri(LowerUrl));
+                        Device.OpenUri(new Uri(e.Url));
                         hybridWebView.GoBack();
                     }
                 }

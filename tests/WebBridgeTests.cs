@@ -70,8 +70,8 @@ namespace Tests
             controller.SendNavigating(new WebNavigatingEventArgs(WebNavigationEvent.NewPage, null, "tel:13900000001"));
             controller.SendNavigating(new WebNavigatingEventArgs(WebNavigationEvent.NewPage, null, "sms:13900000002"));
             controller.SendNavigating(new WebNavigatingEventArgs(WebNavigationEvent.NewPage, null, "tel:110"));
-            controller.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, null, "https://m.amap.com/navi/?dest=116.4,39.9", WebNavigationResult.Success));
-            Assert.Equal(new[] { "dial: 13900000001", "sms: 13900000002 ", "open: https://m.amap.com/navi/?dest=116.4,39.9" }, Forms.Printed);
+            controller.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, null, "https://m.amap.com/navi/?dest=116.4,39.9&destName=WestGate", WebNavigationResult.Success));
+            Assert.Equal(new[] { "dial: 13900000001", "sms: 13900000002 ", "open: https://m.amap.com/navi/?dest=116.4,39.9&destName=WestGate" }, Forms.Printed);
             Assert.Equal(4, goBacks);
         }
 
