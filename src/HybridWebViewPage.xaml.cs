@@ -160,7 +160,7 @@ namespace CustomRenderer
 
             if (LowerUrl.IndexOf("default.aspx") > -1)
             {
-                Preferences.Set("key_PassWrod", "");
+                SecureStorage.Remove("key_PassWrod");
                 Preferences.Set("key_SavePass", "false");
 
                 System.Environment.Exit(0);
@@ -214,7 +214,7 @@ namespace CustomRenderer
 
             if (LowerUrl.IndexOf("default.aspx") > -1)
             {
-                Preferences.Set("key_PassWrod", "");
+                SecureStorage.Remove("key_PassWrod");
                 Preferences.Set("key_SavePass", "false");
                 Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
             }

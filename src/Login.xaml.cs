@@ -37,7 +37,7 @@ namespace CustomRenderer
                 }
             }
         }
-        private void OnClick_Login(object sender, EventArgs e)
+        private async void OnClick_Login(object sender, EventArgs e)
         {
             if (picker.SelectedIndex < 0)
             {
@@ -61,7 +61,7 @@ namespace CustomRenderer
             }
             Xamarin.Essentials.Preferences.Set("key_CoName", entryCoName.Text.Trim());
             Xamarin.Essentials.Preferences.Set("key_UserName", entryUser.Text.Trim());
-            Xamarin.Essentials.Preferences.Set("key_PassWrod", entryPass.Text.Trim());
+            await Xamarin.Essentials.SecureStorage.SetAsync("key_PassWrod", entryPass.Text.Trim());
             Xamarin.Essentials.Preferences.Set("key_JiaoSe", picker.SelectedIndex);
             FunClass myFun = new FunClass();
             string url;
@@ -177,11 +177,11 @@ namespace CustomRenderer
         {
             Navigation.PushAsync(new UserReg());
         }
-        protected override void OnAppearing()
+        protected override async void OnAppearing()
         {
             entryCoName.Text = Xamarin.Essentials.Preferences.Get("key_CoName", "");
             entryUser.Text = Xamarin.Essentials.Preferences.Get("key_UserName", "");
-            entryPass.Text = Xamarin.Essentials.Preferences.Get("key_PassWrod", "");
+            entryPass.Text = await Xamarin.Essentials.SecureStorage.GetAsync("key_PassWrod") ?? "";
             picker.SelectedIndex = Xamarin.Essentials.Preferences.Get("key_JiaoSe", 1);
         }
 

@@ -17,7 +17,7 @@ namespace CustomRenderer
             InitializeComponent();
         }
 
-        private void OnClick_Reg(object sender, EventArgs e)
+        private async void OnClick_Reg(object sender, EventArgs e)
         {
             //注册
             if (edCoName.Text == null)
@@ -66,7 +66,7 @@ namespace CustomRenderer
                 //注册成功，跳入登录页
                 Preferences.Set("key_CoName", edCoName.Text.Trim());
                 Preferences.Set("key_UserName", "管理员");
-                Preferences.Set("key_PassWrod", "123456");
+                await SecureStorage.SetAsync("key_PassWrod", "123456");
                 this.Navigation.PopAsync();
             }
         }

@@ -80,6 +80,7 @@ namespace Tests
         {
             server.StopAsync().Wait();
             File.Delete(preferences);
+            File.Delete(preferences + ".secure");
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Text.RegularExpressions;
 using CustomRenderer;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
 
@@ -36,6 +37,7 @@ namespace Tests
             Assert.Equal(Company, login.FindByName<Entry>("entryCoName").Text);
             Assert.Equal("王客户", login.FindByName<Entry>("entryUser").Text);
             Assert.Equal("123456", login.FindByName<Entry>("entryPass").Text);
+            Assert.Null(Preferences.Get("key_PassWrod", null));
             Assert.Equal(0, login.FindByName<Picker>("picker").SelectedIndex);
         }
 

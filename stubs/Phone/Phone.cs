@@ -1,9 +1,10 @@
 // Stand-ins for the phone's own services that the app calls: ending the process
-// (Android.OS.Process), Xamarin.Essentials' Preferences and PhoneDialer (whose served
+// (Android.OS.Process), Xamarin.Essentials' Preferences, SecureStorage and PhoneDialer (whose served
 // netstandard build throws), Plugin.Messaging's SMS, Plugin.Geolocator's GPS and
 // ZXing.Mobile's camera scanner. Settings (environment variables):
 //   PHONE_PREFERENCES  the file that keeps the preferences (default: phone-preferences.json
-//                      in the user's local application data folder)
+//                      in the user's local application data folder); SecureStorage's file
+//                      is its name with ".secure" added
 //   PHONE_GPS          the GPS fix as "latitude,longitude"; unset, the phone has no fix
 //   PHONE_SCAN         the text the camera sees; unset, the scan is cancelled
 using System;
@@ -33,26 +34,57 @@ namespace Xamarin.Essentials
 {
     public static class Preferences
     {
-        static string FilePath => Environment.GetEnvironmentVariable("PHONE_PREFERENCES")
+        internal static string FilePath => Environment.GetEnvironmentVariable("PHONE_PREFERENCES")
             ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "phone-preferences.json");
 
-        static Dictionary<string, string> Load() => File.Exists(FilePath)
-            ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(FilePath))
+        internal static Dictionary<string, string> Load(string path) => File.Exists(path)
+            ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path))
             : new Dictionary<string, string>();
 
-        public static string Get(string key, string defaultValue) => Load().TryGetValue(key, out string value) ? value : defaultValue;
+        internal static void Save(string path, Dictionary<string, string> all)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
+            File.WriteAllText(path, JsonConvert.SerializeObject(all));
+        }
 
-        public static int Get(string key, int defaultValue) => Load().TryGetValue(key, out string value) ? int.Parse(value) : defaultValue;
+        public static string Get(string key, string defaultValue) => Load(FilePath).TryGetValue(key, out string value) ? value : defaultValue;
+
+        public static int Get(string key, int defaultValue) => Load(FilePath).TryGetValue(key, out string value) ? int.Parse(value) : defaultValue;
 
         public static void Set(string key, string value)
         {
-            Dictionary<string, string> all = Load();
+            Dictionary<string, string> all = Load(FilePath);
             all[key] = value;
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(FilePath)));
-            File.WriteAllText(FilePath, JsonConvert.SerializeObject(all));
+            Save(FilePath, all);
         }
 
         public static void Set(string key, int value) => Set(key, value.ToString(CultureInfo.InvariantCulture));
+    }
+
+    // The phone keeps these in its keystore, apart from the preferences; the stand-in keeps them
+    // in a file of their own beside the preferences' file.
+    public static class SecureStorage
+    {
+        static string FilePath => Preferences.FilePath + ".secure";
+
+        public static Task<string> GetAsync(string key) =>
+            Task.FromResult(Preferences.Load(FilePath).TryGetValue(key, out string value) ? value : null);
+
+        public static Task SetAsync(string key, string value)
+        {
+            Dictionary<string, string> all = Preferences.Load(FilePath);
+            all[key] = value;
+            Preferences.Save(FilePath, all);
+            return Task.CompletedTask;
+        }
+
+        public static bool Remove(string key)
+        {
+            Dictionary<string, string> all = Preferences.Load(FilePath);
+            bool removed = all.Remove(key);
+            Preferences.Save(FilePath, all);
+            return removed;
+        }
     }
 
     public static class PhoneDialer
