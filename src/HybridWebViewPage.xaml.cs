@@ -123,7 +123,7 @@ namespace CustomRenderer
 
                 FunClass fun = new FunClass();
 
-                string webURL = Application.Current.Properties["JxcURL"] + "/api.asmx/SetUserGpsXY?CoName=" + Preferences.Get("key_CoName", "") + "&UserName=" + Preferences.Get("key_UserName", "") + "&Lng=" + position.Longitude.ToString() + "&Lat=" + position.Latitude.ToString();
+                string webURL = Application.Current.Properties["JxcURL"] + "/api.asmx/SetUserGpsXY?CoName=" + Uri.EscapeDataString(Preferences.Get("key_CoName", "")) + "&UserName=" + Uri.EscapeDataString(Preferences.Get("key_UserName", "")) + "&Lng=" + position.Longitude.ToString() + "&Lat=" + position.Latitude.ToString();
 
                 fun.Get(webURL);
             }

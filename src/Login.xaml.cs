@@ -70,12 +70,12 @@ namespace CustomRenderer
             if (picker.SelectedIndex == 0) //选择的客户端，用订货登录
             {
                 myActivity.IsRunning = true;
-                url = Application.Current.Properties["JxcURL"]?.ToString() + "/api.asmx/GetHyLogin?CoName=" + entryCoName.Text.Trim() + "&UserName=" + entryUser.Text.Trim() + "&UserPass=" + myFun.GetMD5(entryPass.Text.Trim()).ToLower();
+                url = Application.Current.Properties["JxcURL"]?.ToString() + "/api.asmx/GetHyLogin?CoName=" + Uri.EscapeDataString(entryCoName.Text.Trim()) + "&UserName=" + Uri.EscapeDataString(entryUser.Text.Trim()) + "&UserPass=" + myFun.GetMD5(entryPass.Text.Trim()).ToLower();
                 s = myFun.Get(url);
                 if (s.IndexOf("登录成功") > -1)
                 {
                     Application.Current.Properties["AppCoName"] = entryCoName.Text.Trim();
-                    homeUrl = Application.Current.Properties["JxcURL"]?.ToString() + "/Wap/Home.aspx?CoName=" + entryCoName.Text.Trim() + "&UserName=" + entryUser.Text.Trim() + "&UserPass=" + myFun.GetMD5(entryPass.Text.Trim()).ToLower();
+                    homeUrl = Application.Current.Properties["JxcURL"]?.ToString() + "/Wap/Home.aspx?CoName=" + Uri.EscapeDataString(entryCoName.Text.Trim()) + "&UserName=" + Uri.EscapeDataString(entryUser.Text.Trim()) + "&UserPass=" + myFun.GetMD5(entryPass.Text.Trim()).ToLower();
                     Navigation.PushAsync(new HybridWebViewPage(homeUrl));//订货页面
                     return;
                 }
@@ -107,7 +107,7 @@ namespace CustomRenderer
             else //选择的管理人员或仓管、送货，要用进销存登录
             {
                 myActivity.IsRunning = true;
-                url = Application.Current.Properties["JxcURL"]?.ToString() + "/api.asmx/GetLogin?CoName=" + entryCoName.Text.Trim() + "&UserName=" + entryUser.Text.Trim() + "&UserPass=" + myFun.GetMD5(entryPass.Text.Trim()).ToLower() + "&JiaoSe=" + picker.SelectedIndex.ToString();
+                url = Application.Current.Properties["JxcURL"]?.ToString() + "/api.asmx/GetLogin?CoName=" + Uri.EscapeDataString(entryCoName.Text.Trim()) + "&UserName=" + Uri.EscapeDataString(entryUser.Text.Trim()) + "&UserPass=" + myFun.GetMD5(entryPass.Text.Trim()).ToLower() + "&JiaoSe=" + picker.SelectedIndex.ToString();
                 s = myFun.Get(url);
                 if (s.IndexOf("登录成功") > -1)
                 {
@@ -116,13 +116,13 @@ namespace CustomRenderer
                         switch (picker.Items[picker.SelectedIndex])
                         {
                             case ("管理人员"):
-                                homeUrl = Application.Current.Properties["JxcURL"] + "/WapUser/Home.aspx?CoName=" + entryCoName.Text.Trim() + "&UserName=" + entryUser.Text.Trim() + "&UserPass=" + myFun.GetMD5(entryPass.Text.Trim()).ToLower();
+                                homeUrl = Application.Current.Properties["JxcURL"] + "/WapUser/Home.aspx?CoName=" + Uri.EscapeDataString(entryCoName.Text.Trim()) + "&UserName=" + Uri.EscapeDataString(entryUser.Text.Trim()) + "&UserPass=" + myFun.GetMD5(entryPass.Text.Trim()).ToLower();
                                 break;
                             case ("配送人员"):
-                                homeUrl = Application.Current.Properties["JxcURL"]?.ToString() + "/WapShy/Home.aspx?CoName=" + entryCoName.Text.Trim() + "&UserName=" + entryUser.Text.Trim() + "&UserPass=" + myFun.GetMD5(entryPass.Text.Trim()).ToLower();//订货销售页面
+                                homeUrl = Application.Current.Properties["JxcURL"]?.ToString() + "/WapShy/Home.aspx?CoName=" + Uri.EscapeDataString(entryCoName.Text.Trim()) + "&UserName=" + Uri.EscapeDataString(entryUser.Text.Trim()) + "&UserPass=" + myFun.GetMD5(entryPass.Text.Trim()).ToLower();//订货销售页面
                                 break;
                             case ("仓库人员"):
-                                homeUrl = Application.Current.Properties["JxcURL"]?.ToString() + "/WapCk/Home.aspx?CoName=" + entryCoName.Text.Trim() + "&UserName=" + entryUser.Text.Trim() + "&UserPass=" + myFun.GetMD5(entryPass.Text.Trim()).ToLower();
+                                homeUrl = Application.Current.Properties["JxcURL"]?.ToString() + "/WapCk/Home.aspx?CoName=" + Uri.EscapeDataString(entryCoName.Text.Trim()) + "&UserName=" + Uri.EscapeDataString(entryUser.Text.Trim()) + "&UserPass=" + myFun.GetMD5(entryPass.Text.Trim()).ToLower();
                                 break;
                         }
                     }

@@ -59,7 +59,7 @@ namespace CustomRenderer
             }
 
             FunClass cls_fun = new FunClass();
-            string sV = Application.Current.Properties["JxcURL"] + "/api.asmx/UserReg?CoName=" + edCoName.Text.Trim() + "&Man=&Tel=" + edTel.Text.Trim() + "&Address=";
+            string sV = Application.Current.Properties["JxcURL"] + "/api.asmx/UserReg?CoName=" + Uri.EscapeDataString(edCoName.Text.Trim()) + "&Man=&Tel=" + edTel.Text.Trim() + "&Address=";
             string Str=cls_fun.Get(sV);
             if (Str.IndexOf("注册成功")>-1)
             {
@@ -86,7 +86,7 @@ namespace CustomRenderer
                 return;
             }
 
-            if (edCoName.Text.Length <= 2)
+            if (edCoName.Text.Length < 2)
             {
                 DisplayAlert("提示", "单位名称不少于2个字", "ok");
                 return;
@@ -103,7 +103,7 @@ namespace CustomRenderer
             int iCode = 1000 + (int)(BitConverter.ToUInt32(rd, 0) % 8888);
             lbCode.Text = iCode.ToString();
             FunClass cls_fun = new FunClass();
-            string sV = Application.Current.Properties["JxcURL"] + "/api.asmx/SendMsg?CoName=" + edCoName.Text.Trim() + "&Tel=" + edTel.Text.Trim() + "&Code=" + iCode.ToString();
+            string sV = Application.Current.Properties["JxcURL"] + "/api.asmx/SendMsg?CoName=" + Uri.EscapeDataString(edCoName.Text.Trim()) + "&Tel=" + edTel.Text.Trim() + "&Code=" + iCode.ToString();
             string Str = cls_fun.Get(sV);
             if (Str.IndexOf("发送成功") > -1)
             {

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using CustomRenderer;
@@ -31,7 +32,7 @@ namespace Tests
         {
             Page shop = LogIn(Start(), 0, Company, "王客户", "123456");
             Assert.IsType<HybridWebViewPage>(shop);
-            Assert.Equal(Url + "/Wap/Home.aspx?CoName=" + Company + "&UserName=王客户&UserPass=" + Md5Of123456, Source(shop));
+            Assert.Equal(Url + "/Wap/Home.aspx?CoName=" + Uri.EscapeDataString(Company) + "&UserName=" + Uri.EscapeDataString("王客户") + "&UserPass=" + Md5Of123456, Source(shop));
 
             Page login = Shown(Start());
             Assert.Equal(Company, login.FindByName<Entry>("entryCoName").Text);
@@ -79,7 +80,7 @@ namespace Tests
             Store.MarkPaid(Company);
             App app = Start();
             MasterDetailPage1 page = Assert.IsType<MasterDetailPage1>(LogIn(app, role, Company, userName, "123456"));
-            string homeUrl = Url + home + "?CoName=" + Company + "&UserName=" + userName + "&UserPass=" + Md5Of123456;
+            string homeUrl = Url + home + "?CoName=" + Uri.EscapeDataString(Company) + "&UserName=" + Uri.EscapeDataString(userName) + "&UserPass=" + Md5Of123456;
             Assert.Equal(homeUrl, app.Properties["AppHomeUrl"]);
             Assert.Equal(Company, app.Properties["AppCoName"]);
             Assert.Equal(homeUrl, Source(page.Detail));
