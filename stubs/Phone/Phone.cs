@@ -41,8 +41,11 @@ namespace Xamarin.Essentials
             ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path))
             : new Dictionary<string, string>();
 
-        internal static void Save(string path, Dictionary<string, string> all)
+        // Loads the file at path, makes the change and writes it back.
+        internal static void Change(string path, Action<Dictionary<string, string>> change)
         {
+            Dictionary<string, string> all = Load(path);
+            change(all);
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
             File.WriteAllText(path, JsonConvert.SerializeObject(all));
         }
@@ -51,12 +54,7 @@ namespace Xamarin.Essentials
 
         public static int Get(string key, int defaultValue) => Load(FilePath).TryGetValue(key, out string value) ? int.Parse(value) : defaultValue;
 
-        public static void Set(string key, string value)
-        {
-            Dictionary<string, string> all = Load(FilePath);
-            all[key] = value;
-            Save(FilePath, all);
-        }
+        public static void Set(string key, string value) => Change(FilePath, all => all[key] = value);
 
         public static void Set(string key, int value) => Set(key, value.ToString(CultureInfo.InvariantCulture));
     }
@@ -72,17 +70,14 @@ namespace Xamarin.Essentials
 
         public static Task SetAsync(string key, string value)
         {
-            Dictionary<string, string> all = Preferences.Load(FilePath);
-            all[key] = value;
-            Preferences.Save(FilePath, all);
+            Preferences.Change(FilePath, all => all[key] = value);
             return Task.CompletedTask;
         }
 
         public static bool Remove(string key)
         {
-            Dictionary<string, string> all = Preferences.Load(FilePath);
-            bool removed = all.Remove(key);
-            Preferences.Save(FilePath, all);
+            bool removed = false;
+            Preferences.Change(FilePath, all => removed = all.Remove(key));
             return removed;
         }
     }
