@@ -99,10 +99,10 @@ namespace CustomRenderer
 
                 if (Str.IndexOf("</string>") > -1)
                 {
-                    XmlDocument XmlTRead = new XmlDocument();
-                    XmlTRead.XmlResolver = null;
-                    XmlTRead.LoadXml(Str);
-                    string LonLatStr = XmlTRead.DocumentElement.ChildNodes[0].Value.ToString();
+                    XmlDocument xd = new XmlDocument();
+                    xd.XmlResolver = null;
+                    xd.LoadXml(Str);
+                    string LonLatStr = xd.DocumentElement.ChildNodes[0].Value;
 
                     hybridWebView.Eval("SetLonLat(" + Newtonsoft.Json.JsonConvert.SerializeObject(LonLatStr) + ")");
                 }

@@ -27,7 +27,7 @@ namespace CustomRenderer
                 System.Xml.XmlDocument xd = new System.Xml.XmlDocument();
                 xd.LoadXml(s);
                 //判断是否有新版本
-                if (Convert.ToSingle(xd.DocumentElement.ChildNodes[0].Value.ToString().Replace("V", "")) > Convert.ToSingle(Application.Current.Properties["AppVersion"]))
+                if (Convert.ToSingle(xd.DocumentElement.ChildNodes[0].Value.Replace("V", "")) > Convert.ToSingle(Application.Current.Properties["AppVersion"]))
                 {
                     bool answer = await DisplayAlert("提示", "软件有升级更新，是否下载新版本", "立即下载", "暂不升级");//从服务器下载新版本
                     if (answer)
