@@ -91,11 +91,9 @@ namespace CustomRenderer
 
                 var position = await locator.GetPositionAsync();
 
-                FunClass fun = new FunClass();
-
                 string webURL = Application.Current.Properties["JxcURL"] + "/api.asmx/GetGpsToXY?Lng=" + position.Longitude.ToString() + "&Lat=" + position.Latitude.ToString();
 
-                string Str = fun.Get(webURL);
+                string Str = Fun.Get(webURL);
 
                 if (Str.IndexOf("</string>") > -1)
                 {
@@ -121,11 +119,9 @@ namespace CustomRenderer
 
                 var position = await locator.GetPositionAsync();
 
-                FunClass fun = new FunClass();
-
                 string webURL = Application.Current.Properties["JxcURL"] + "/api.asmx/SetUserGpsXY?CoName=" + Uri.EscapeDataString(Preferences.Get("key_CoName", "")) + "&UserName=" + Uri.EscapeDataString(Preferences.Get("key_UserName", "")) + "&Lng=" + position.Longitude.ToString() + "&Lat=" + position.Latitude.ToString();
 
-                fun.Get(webURL);
+                Fun.Get(webURL);
             }
             catch (Exception)
             {
@@ -146,10 +142,8 @@ namespace CustomRenderer
             {
                 try
                 {
-                    {
-                        Device.OpenUri(new Uri(e.Url));
-                        hybridWebView.GoBack();
-                    }
+                    Device.OpenUri(new Uri(e.Url));
+                    hybridWebView.GoBack();
                 }
                 catch (Exception ex) when (ex.Message.StartsWith("No Activity found to handle Intent", StringComparison.InvariantCulture))
                 {
